@@ -825,9 +825,8 @@ namespace NationalInstruments.Cvi.VS2008
             /// <returns>True if the name is in the list, false if not.</returns>
             public static bool IsUserLibrary(string name, int version)
             {
-                // The int version goes straight to the double overload without dividing by 100,
-                // unlike the int overloads above, so 900 looks up the key "900.0".
-                List<string> libraries = GetUserLibraries(version);
+                // The int version is in hundredths, as in the int overloads above: 900 looks up "9.0".
+                List<string> libraries = GetUserLibraries(version / 100.0);
 
                 foreach (string libPath in libraries) {
                     // Compares file names without their extensions, so "foo" matches

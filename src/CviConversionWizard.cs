@@ -29,16 +29,12 @@ namespace NationalInstruments.Cvi.VS2008 {
         private const string PostBuildEventsFormat3 = "copy \"{0}\" \"$(OutDir)\"\r\n";
         /// <summary>
         /// Argument {0} receives the wizard's base preprocessor definition and {1} receives
-        /// GetCompilerDefinesString. The 32-bit format uses both arguments.
+        /// GetCompilerDefinesString. Every format uses both arguments.
         /// </summary>
         private const string Debug32PreprocessorFormat = "WIN32;_DEBUG;_NI_mswin32_;{0}{1}";
         private const string Release32PreprocessorFormat = "WIN32;NDEBUG;_NI_mswin32_;{0}{1}";
-        /// <summary>
-        /// The 64-bit formats have no {1}, so .prj compiler defines are dropped for x64
-        /// configurations even though the same arguments are passed in.
-        /// </summary>
-        private const string Debug64PreprocessorFormat = "WIN32;WIN64;_DEBUG;_NI_mswin64_;{0}";
-        private const string Release64PreprocessorFormat = "WIN32;WIN64;NDEBUG;_NI_mswin64_;{0}";
+        private const string Debug64PreprocessorFormat = "WIN32;WIN64;_DEBUG;_NI_mswin64_;{0}{1}";
+        private const string Release64PreprocessorFormat = "WIN32;WIN64;NDEBUG;_NI_mswin64_;{0}{1}";
         private const string ToolBoxObj = "toolbox.obj";
         private const string ToolBoxHeader = "toolbox.h";
         private const string ToolBoxSource = "toolbox.c";

@@ -848,14 +848,13 @@ namespace NationalInstruments.Cvi.VS2008
                 Match includeMatch = IncludeKeyMatcher.Match(key);
                 if (!includeMatch.Success) continue;
 
-                string numStr = includeMatch.Groups[NumGroup].Value;
+                int num = Int32.Parse(includeMatch.Groups[NumGroup].Value);
                 string contextStr = includeMatch.Groups[ContextGroup].Value;
 
-                // The number is kept as a string key, so the groups sort as text ("10" comes
-                // before "2"). That text order is the order in which include paths are appended
-                // below.
-                if (!formattableIncludePaths.ContainsKey(numStr)) formattableIncludePaths.Add(numStr, new SortedList());
-                SortedList indexedPath = (SortedList) formattableIncludePaths[numStr];
+                // The groups are keyed by number, so include paths are appended below in the
+                // order of the .prj ("2" before "10").
+                if (!formattableIncludePaths.ContainsKey(num)) formattableIncludePaths.Add(num, new SortedList());
+                SortedList indexedPath = (SortedList) formattableIncludePaths[num];
 
                 if (contextStr == string.Empty)
                 {
@@ -1118,9 +1117,6 @@ namespace NationalInstruments.Cvi.VS2008
 
             try
             {
-                // Include paths support fewer roots than project files do: the shared and AppData
-                // roots are not mapped, so the method returns false and those include paths are
-                // skipped without notice.
                 switch(pathRelTo)
                 {
                     case FileRelToProject:
@@ -1128,6 +1124,15 @@ namespace NationalInstruments.Cvi.VS2008
                         break;
                     case FileRelToCvi:
                         path = Config.CVI.HighestVersionCVIDir;
+                        break;
+                    case FileRelToCviShared:
+                        path = Config.CVI.SharedCVIDir;
+                        break;
+                    case FileRelToCviVersionedAppData:
+                        path = Config.CVI.HighestVersionCVIAppDataDir;
+                        break;
+                    case FileRelToCviSharedAppData:
+                        path = Config.CVI.SharedCVIAppDataDir;
                         break;
                     case FileRelToVxiPnp:
                         path = Config.VxiPnp.VxiPnpPath;

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Windows.Forms;
-using NationalInstruments.VisualStudio.Interop;
 
 namespace NationalInstruments.Cvi.VS2008
 {

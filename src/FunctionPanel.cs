@@ -350,10 +350,9 @@ namespace NationalInstruments.Cvi.VS2008
 				implFound = true;
 			}
 
-			// The 32-bit lookup runs only when the 64-bit lookup found something, because a miss
-			// leaves fpImplType as Unknown. A panel with only 32-bit files therefore reports
-			// implFound as false.
-			if (fpImplType != CviProjectFile.ProjectFileType.Unknown && GetImplementation(filename, false, out fpImpl, out fpImplType))
+			// A C source found by the first lookup serves both bitnesses, so the 32-bit lookup is
+			// skipped only in that case.
+			if (fpImplType != CviProjectFile.ProjectFileType.CSource && GetImplementation(filename, false, out fpImpl, out fpImplType))
 			{
 				CviProjectFile file = new CviProjectFile();
 				file.Exclude = exclude;

@@ -7,9 +7,8 @@ namespace NationalInstruments.Cvi.VS2008
     /// <summary>
     /// Static helper functions for managing strings.
     /// </summary>
-    internal sealed class StringUtil
+    internal static class StringUtil
     {
-        private StringUtil() {}
 
         #region Constants
 
@@ -133,7 +132,7 @@ namespace NationalInstruments.Cvi.VS2008
         /// </summary>
         /// <param name="path">The path to add an ending backslash to.</param>
         /// <returns>The original string with a backslash appended at the end.</returns>
-        public static string EnsureTrailingBackslash (string path) {
+        public static string EnsureTrailingBackslash (this string path) {
             // Null or empty input is returned as it is, so callers can end up with a relative path
             // if the registry value is missing.
             if (path == null || path.Length == 0) return path;

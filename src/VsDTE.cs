@@ -5,6 +5,7 @@ using EnvDTE;
 using EnvDTE80;
 using Microsoft.VisualStudio.VCProjectEngine;
 using Microsoft.Win32;
+using DExplore = Microsoft.VisualStudio.VSHelp.DExploreAppObj;
 
 namespace NationalInstruments.Cvi.VS2008
 {

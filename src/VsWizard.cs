@@ -45,9 +45,9 @@ namespace NationalInstruments.Cvi.VS2008
 		/// The steps run in a fixed order: Initialize, ShowDialog, ValidateSettings, then Execute.
 		/// The first result other than success is handed back in retVal, and no later step runs.
 		/// </summary>
-		public void Execute(object application, int hwndOwner, ref object[] contextParams, ref object[] customParams, ref EnvDTE.wizardResult retVal)
+		public void Execute(object application, IntPtr hwndOwner, ref object[] contextParams, ref object[] customParams, ref EnvDTE.wizardResult retVal)
 		{
-			_hwndOwner = hwndOwner;
+			_hwndOwner = hwndOwner.ToInt32();
 			if (!VsDTE.IsInitialized)
 			{
 				// The DTE is set only once, so any later application object passed in is ignored.

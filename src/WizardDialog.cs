@@ -227,7 +227,7 @@ namespace NationalInstruments.Cvi.VS2008
             if (_currentStepPos == -1)
             {
                 // Notify the VS IDE they are backing out of our wizard
-                _result = wizardResult.wizardResultBack;
+                _result = wizardResult.wizardResultBackOut;
                 Close();
             }
             else
