@@ -30,6 +30,29 @@ namespace NationalInstruments.Cvi.VS2008
         }
 
         /// <summary>
+        /// Keeps the IDE and the add-in, and hooks OnBuildBegin to the IDE's build events.
+        /// </summary>
+        public static void Connect(_DTE application, AddIn addInInstance)
+        {
+            VsDTE.SetEnvironment(application);
+            _addInInstance = addInInstance;
+            _dteEvents = application.Events;
+            _buildEvents = _dteEvents.BuildEvents;
+            _buildEvents.OnBuildBegin += new _dispBuildEvents_OnBuildBeginEventHandler(OnBuildBegin);
+        }
+
+        /// <summary>
+        /// Unhooks OnBuildBegin and lets go of the IDE's objects.
+        /// </summary>
+        public static void Disconnect()
+        {
+            _buildEvents.OnBuildBegin -= new _dispBuildEvents_OnBuildBeginEventHandler(OnBuildBegin);
+            _buildEvents = null;
+            _dteEvents = null;
+            _addInInstance = null;
+        }
+
+        /// <summary>
         /// This is an event handler, and is called when a build is kicked off.
         /// It loops through all projects in the solution and checks to see if they are 
         /// a C project. If they are it invokes CviProjectUpdater to manage the build.
