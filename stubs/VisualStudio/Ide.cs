@@ -39,7 +39,7 @@ namespace VisualStudio
             _dte.Properties["Events"] = events.Proxy;
             _dte.Methods["get_ActiveSolutionProjects"] = a => _projects.Items.Count == 0 ? new object[0] : new object[] { _projects.Items[_projects.Items.Count - 1] };
             _dte.Methods["QueryService"] = a => { a[2] = help.Proxy; return null; };
-            mainWindow.Properties["HWnd"] = 0;
+            mainWindow.Properties["HWnd"] = IntPtr.Zero;
             events.Properties["BuildEvents"] = buildEvents.Proxy;
             buildEvents.Methods["add_OnBuildBegin"] = a => { _onBuildBegin = Delegate.Combine(_onBuildBegin, (Delegate)a[0]); return null; };
             buildEvents.Methods["remove_OnBuildBegin"] = a => { _onBuildBegin = Delegate.Remove(_onBuildBegin, (Delegate)a[0]); return null; };
