@@ -30,7 +30,7 @@ namespace VisualStudio
         private const string CallbackTable = "UIRCallbackTable.c";
 
         /// <summary>devenv's own folder, ending in a separator.</summary>
-        public static readonly string Folder = AppDomain.CurrentDomain.BaseDirectory;
+        public static readonly string Folder = Path.GetDirectoryName(new Uri(typeof(Program).Assembly.CodeBase).LocalPath) + Path.DirectorySeparatorChar;
 
         /// <summary>The stand-in CVI installation that the build copies beside devenv.</summary>
         public static readonly string CviFolder = Path.Combine(Folder, "cvi");

@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml;
+using EnvDTE;
+using VisualStudio;
+using Program = VisualStudio.Program;
+using Xunit;
+
+namespace NationalInstruments.Cvi.VS2008.Tests
+{
+    public class CviProjectWizardTests
+    {
+        private const string Debug32 = "//Configuration[@Name='Debug|Win32']/";
+        private const string Compiler = "Tool[@Name='VCCLCompilerTool']";
+        private const string Linker = "Tool[@Name='VCLinkerTool']";
+
+        /// <summary>Runs the wizard as devenv new does, choosing on its page as a user would.</summary>
+        private static XmlDocument NewProject(string folder, params string[] choices)
+        {
+            wizardResult result = Host.WithDialogs(
+                () => Program.RunWizard(Host.Ide, new CviProjectWizard(), "Scope", Path.Combine(folder, "Scope"), string.Empty),
+                form =>
+                {
+                    foreach (string choice in choices)
+                    {
+                        Host.Find<RadioButton>(form, choice).PerformClick();
+                    }
+                    Host.Finish(form);
+                });
+            Assert.Equal(wizardResult.wizardResultSuccess, result);
+            XmlDocument project = new XmlDocument();
+            project.Load(Path.Combine(folder, "Scope", "Scope.vcproj"));
+            return project;
+        }
+
+        [Fact]
+        public void FinishWritesADllProjectForTheInstalledCvi()
+        {
+            string folder = Host.NewFolder();
+            XmlDocument project = NewProject(folder, "_win32DllRadioButton", "_cFileRadioButton");
+
+            Assert.Equal("WIN32;_DEBUG;_NI_mswin32_;_WINDOWS;_USRDLL;SCOPE_EXPORTS", Host.Setting(project, Debug32 + Compiler, "PreprocessorDefinitions"));
+            Assert.Equal("WIN32;WIN64;NDEBUG;_NI_mswin64_;_WINDOWS;_USRDLL;SCOPE_EXPORTS", Host.Setting(project, "//Configuration[@Name='Release|x64']/" + Compiler, "PreprocessorDefinitions"));
+            Assert.Equal("rtMultiThreadedDebugDLL", Host.Setting(project, Debug32 + Compiler, "RuntimeLibrary"));
+            Assert.Contains("\"" + Host.CviDir + "\\include\\\"", Host.Setting(project, Debug32 + Compiler, "AdditionalIncludeDirectories").Split(';'));
+            Assert.Equal(new[] { "cvirt.lib", "cvisupp.lib" }, Host.Setting(project, Debug32 + Linker, "AdditionalDependencies").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).OrderBy(lib => lib));
+            Assert.Contains("\"" + Host.CviDir + "\\extlib\\msvc\\\"", Host.Setting(project, Debug32 + Linker, "AdditionalLibraryDirectories").Split(';'));
+            Assert.Equal("$(OutDir)/Scope.pdb", Host.Setting(project, Debug32 + Linker, "ProgramDatabaseFile"));
+            Assert.Equal("$(OutDir)/Scope.dll", Host.Setting(project, Debug32 + Linker, "OutputFile"));
+            Assert.Equal("typeDynamicLibrary", Host.Setting(project, "//Configuration[@Name='Debug|Win32']", "ConfigurationType"));
+
+            Assert.NotNull(project.SelectSingleNode("//Filter[@Name='Source Files']/File[@RelativePath='.\\Scope.c']"));
+            Assert.NotNull(project.SelectSingleNode("//Filter[@Name='Header Files']/File[@RelativePath='.\\Scope.h']"));
+            string source = File.ReadAllText(Path.Combine(folder, "Scope", "Scope.c"));
+            Assert.Contains("DllMain", source);
+            Assert.Contains("#include \"Scope.h\"", source);
+            Assert.Contains("#ifndef __SCOPE_H__", File.ReadAllText(Path.Combine(folder, "Scope", "Scope.h")));
+        }
+    }
+}
