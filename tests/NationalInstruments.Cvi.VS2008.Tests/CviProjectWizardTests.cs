@@ -5,8 +5,8 @@ using System.Windows.Forms;
 using System.Xml;
 using EnvDTE;
 using VisualStudio;
-using Program = VisualStudio.Program;
 using Xunit;
+using Program = VisualStudio.Program;
 
 namespace NationalInstruments.Cvi.VS2008.Tests
 {
@@ -16,19 +16,22 @@ namespace NationalInstruments.Cvi.VS2008.Tests
         private const string Compiler = "Tool[@Name='VCCLCompilerTool']";
         private const string Linker = "Tool[@Name='VCLinkerTool']";
 
+        private static wizardResult RunWizard(string folder, params Action<Form>[] answers)
+        {
+            return Host.WithDialogs(() => Program.RunWizard(Host.Ide, new CviProjectWizard(), "Scope", Path.Combine(folder, "Scope"), string.Empty), answers);
+        }
+
         /// <summary>Runs the wizard as devenv new does, choosing on its page as a user would.</summary>
         private static XmlDocument NewProject(string folder, params string[] choices)
         {
-            wizardResult result = Host.WithDialogs(
-                () => Program.RunWizard(Host.Ide, new CviProjectWizard(), "Scope", Path.Combine(folder, "Scope"), string.Empty),
-                form =>
+            wizardResult result = RunWizard(folder, form =>
+            {
+                foreach (string choice in choices)
                 {
-                    foreach (string choice in choices)
-                    {
-                        Host.Find<RadioButton>(form, choice).PerformClick();
-                    }
-                    Host.Finish(form);
-                });
+                    Host.Find<RadioButton>(form, choice).PerformClick();
+                }
+                Host.Finish(form);
+            });
             Assert.Equal(wizardResult.wizardResultSuccess, result);
             XmlDocument project = new XmlDocument();
             project.Load(Path.Combine(folder, "Scope", "Scope.vcproj"));
@@ -57,6 +60,76 @@ namespace NationalInstruments.Cvi.VS2008.Tests
             Assert.Contains("DllMain", source);
             Assert.Contains("#include \"Scope.h\"", source);
             Assert.Contains("#ifndef __SCOPE_H__", File.ReadAllText(Path.Combine(folder, "Scope", "Scope.h")));
+        }
+
+        [Fact]
+        public void ALibraryGetsAHeaderAndNoLinkerOptions()
+        {
+            string folder = Host.NewFolder();
+            XmlDocument project = NewProject(folder, "_win32LibRadioButton", "_cFileRadioButton");
+
+            Assert.Equal("typeStaticLibrary", Host.Setting(project, "//Configuration[@Name='Debug|Win32']", "ConfigurationType"));
+            Assert.Equal("WIN32;_DEBUG;_NI_mswin32_;_LIB", Host.Setting(project, Debug32 + Compiler, "PreprocessorDefinitions"));
+            Assert.Equal(string.Empty, Host.Setting(project, Debug32 + Linker, "AdditionalDependencies"));
+            Assert.Equal(string.Empty, Host.Setting(project, Debug32 + Linker, "ProgramDatabaseFile"));
+            Assert.Equal("$(OutDir)/Scope.lib", Host.Setting(project, Debug32 + Linker, "OutputFile"));
+            Assert.True(File.Exists(Path.Combine(folder, "Scope", "Scope.h")));
+        }
+
+        [Fact]
+        public void DoNotGenerateAnyFilesAddsNone()
+        {
+            string folder = Host.NewFolder();
+            XmlDocument project = NewProject(folder, "_noSourceRadioButton");
+
+            Assert.Empty(project.SelectNodes("//File").Cast<XmlNode>());
+            Assert.Equal(new[] { "Scope.vcproj" }, Directory.GetFiles(Path.Combine(folder, "Scope")).Select(Path.GetFileName));
+        }
+
+        [Fact]
+        public void HelpShowsThePageTopic()
+        {
+            string folder = Host.NewFolder();
+            TextWriter console = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                wizardResult result = RunWizard(folder, form =>
+                {
+                    ((WizardDialog)form).HelpButton.PerformClick();
+                    ((WizardDialog)form).CancelButton.PerformClick();
+                });
+                Assert.Equal(wizardResult.wizardResultCancel, result);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            Assert.Equal("Help topic: " + Config.HelpKeywords.ProjectWizardHelpKeyword + Environment.NewLine, output.ToString());
+        }
+
+        [Fact]
+        public void BacksOutWithAMessageWhenCviIsNotInstalled()
+        {
+            string folder = Host.NewFolder();
+            string message = null;
+            Directory.Move(Host.CviDir, Host.CviDir + ".away");
+            try
+            {
+                wizardResult result = RunWizard(folder, form =>
+                {
+                    message = Host.MessageOf(form);
+                    Host.Close(form);
+                });
+                Assert.Equal(wizardResult.wizardResultBackOut, result);
+            }
+            finally
+            {
+                Directory.Move(Host.CviDir + ".away", Host.CviDir);
+            }
+            Assert.Equal(Resources.CviWizards_CviNotInstalled, message);
+            Assert.False(File.Exists(Path.Combine(folder, "Scope", "Scope.vcproj")));
         }
     }
 }

@@ -86,6 +86,15 @@ namespace NationalInstruments.Cvi.VS2008.Tests
             return (T)form.Controls.Find(name, true)[0];
         }
 
+        /// <summary>Types a path into the conversion page's box and moves the focus on, as a user does.</summary>
+        public static void EnterPath(Form form, string path)
+        {
+            TextBox box = Find<TextBox>(form, "_projectTextBox");
+            box.Focus();
+            box.Text = path;
+            Find<Button>(form, "_browseButton").Focus();
+        }
+
         /// <summary>Presses the wizard's Finish button.</summary>
         public static void Finish(Form form)
         {
