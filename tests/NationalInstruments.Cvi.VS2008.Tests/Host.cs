@@ -47,6 +47,7 @@ namespace NationalInstruments.Cvi.VS2008.Tests
         {
             Queue<Action<Form>> pending = new Queue<Action<Form>>(answers);
             HashSet<Form> answered = new HashSet<Form>();
+            List<string> unexpected = new List<string>();
             T result;
             using (Timer timer = new Timer())
             {
@@ -55,8 +56,15 @@ namespace NationalInstruments.Cvi.VS2008.Tests
                 {
                     foreach (Form form in new List<Form>(EnumerateForms()))
                     {
-                        if (form.Visible && pending.Count > 0 && answered.Add(form))
+                        if (form.Visible && answered.Add(form))
                         {
+                            if (pending.Count == 0)
+                            {
+                                // A dialog that the test does not expect fails it instead of waiting forever.
+                                unexpected.Add(MessageOf(form));
+                                Close(form);
+                                return;
+                            }
                             pending.Dequeue()(form);
                             return;
                         }
@@ -65,6 +73,7 @@ namespace NationalInstruments.Cvi.VS2008.Tests
                 timer.Start();
                 result = job();
             }
+            Assert.Empty(unexpected);
             Assert.Empty(pending);
             return result;
         }
