@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Xml;
 using EnvDTE;
@@ -79,14 +80,10 @@ namespace NationalInstruments.Cvi.VS2008.Tests
             File.Delete(Table(folder));
             Directory.CreateDirectory(Table(folder));
             EditUir(folder);
-            string message = null;
+            List<string> messages = new List<string>();
 
-            Host.WithDialogs(() => Program.Build(Host.Ide, project, false), form =>
-            {
-                message = Host.MessageOf(form);
-                Host.Close(form);
-            });
-            Assert.Equal(Resources.UnExpectedError, message);
+            Host.WithDialogs(() => Program.Build(Host.Ide, project, false), Host.Read(messages));
+            Assert.Equal(new[] { Resources.UnExpectedError }, messages);
         }
     }
 }

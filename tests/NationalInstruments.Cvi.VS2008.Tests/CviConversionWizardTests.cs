@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -148,15 +149,10 @@ namespace NationalInstruments.Cvi.VS2008.Tests
         {
             string folder = Host.NewFolder();
             string prj = CviFiles.Prj(Path.Combine(folder, "Cvi"), "Scope", Header, "[Create Executable]\nRuntime Support = \"LabVIEW RealTime Support Only\"\n");
-            string message = null;
-            wizardResult result = Convert(prj, Path.Combine(folder, "ScopeVC"), form =>
-            {
-                message = Host.MessageOf(form);
-                Host.Close(form);
-            });
+            List<string> messages = new List<string>();
 
-            Assert.Equal(wizardResult.wizardResultBackOut, result);
-            Assert.Equal(Resources.CviConversionWizard_CannotConvertRTProj, message);
+            Assert.Equal(wizardResult.wizardResultBackOut, Convert(prj, Path.Combine(folder, "ScopeVC"), Host.Read(messages)));
+            Assert.Equal(new[] { Resources.CviConversionWizard_CannotConvertRTProj }, messages);
         }
 
         [Fact]
@@ -165,15 +161,10 @@ namespace NationalInstruments.Cvi.VS2008.Tests
             string folder = Host.NewFolder();
             // The .uir is named but not there: the failure comes once the project is made.
             string prj = CviFiles.Prj(Path.Combine(folder, "Cvi"), "Scope", Header, string.Empty, @"User Interface Resource|ui\missing.uir");
-            string message = null;
-            wizardResult result = Convert(prj, Path.Combine(folder, "ScopeVC"), form =>
-            {
-                message = Host.MessageOf(form);
-                Host.Close(form);
-            });
+            List<string> messages = new List<string>();
 
-            Assert.Equal(wizardResult.wizardResultFailure, result);
-            Assert.Equal(Resources.CviProject_InvalidUirFile, message);
+            Assert.Equal(wizardResult.wizardResultFailure, Convert(prj, Path.Combine(folder, "ScopeVC"), Host.Read(messages)));
+            Assert.Equal(new[] { Resources.CviProject_InvalidUirFile }, messages);
             Assert.False(Directory.Exists(Path.Combine(folder, "ScopeVC")));
         }
 
@@ -187,12 +178,9 @@ namespace NationalInstruments.Cvi.VS2008.Tests
             CviFiles.Fp(cvi, "noimpl.fp", 1946026426, 9);
             CviFiles.Write(cvi, "noimpl.h", "/* header */\n");
             string prj = CviFiles.Prj(cvi, "Scope", Header, string.Empty, "Function Panel|noheader.fp", "Function Panel|noimpl.fp");
-            string[] messages = new string[2];
-            wizardResult result = Convert(prj, Path.Combine(folder, "ScopeVC"),
-                form => { messages[0] = Host.MessageOf(form); Host.Close(form); },
-                form => { messages[1] = Host.MessageOf(form); Host.Close(form); });
+            List<string> messages = new List<string>();
 
-            Assert.Equal(wizardResult.wizardResultSuccess, result);
+            Assert.Equal(wizardResult.wizardResultSuccess, Convert(prj, Path.Combine(folder, "ScopeVC"), Host.Read(messages), Host.Read(messages)));
             Assert.StartsWith(Resources.CviConversionWizard_FpFileHeadersNotFound, messages[0]);
             Assert.Contains("noheader.fp", messages[0]);
             Assert.DoesNotContain("noimpl.fp", messages[0]);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -113,22 +114,17 @@ namespace NationalInstruments.Cvi.VS2008.Tests
         public void BacksOutWithAMessageWhenCviIsNotInstalled()
         {
             string folder = Host.NewFolder();
-            string message = null;
+            List<string> messages = new List<string>();
             Directory.Move(Host.CviDir, Host.CviDir + ".away");
             try
             {
-                wizardResult result = RunWizard(folder, form =>
-                {
-                    message = Host.MessageOf(form);
-                    Host.Close(form);
-                });
-                Assert.Equal(wizardResult.wizardResultBackOut, result);
+                Assert.Equal(wizardResult.wizardResultBackOut, RunWizard(folder, Host.Read(messages)));
             }
             finally
             {
                 Directory.Move(Host.CviDir + ".away", Host.CviDir);
             }
-            Assert.Equal(Resources.CviWizards_CviNotInstalled, message);
+            Assert.Equal(new[] { Resources.CviWizards_CviNotInstalled }, messages);
             Assert.False(File.Exists(Path.Combine(folder, "Scope", "Scope.vcproj")));
         }
     }

@@ -110,6 +110,16 @@ namespace NationalInstruments.Cvi.VS2008.Tests
             ((WizardDialog)form).FinishButton.PerformClick();
         }
 
+        /// <summary>An answer that keeps the dialog's message and closes it.</summary>
+        public static Action<Form> Read(List<string> messages)
+        {
+            return form =>
+            {
+                messages.Add(MessageOf(form));
+                Close(form);
+            };
+        }
+
         /// <summary>Closes a message box or the error dialog, as its OK button does.</summary>
         public static void Close(Form form)
         {
