@@ -63,11 +63,11 @@ namespace VisualStudio
         {
             IMethodCallMessage call = (IMethodCallMessage)message;
             object[] args = call.Args;
-            object result = Call(call.MethodName, ((MethodInfo)call.MethodBase).ReturnType, args);
+            object result = Call(call.MethodBase.DeclaringType.Name + "." + call.MethodName, call.MethodName, ((MethodInfo)call.MethodBase).ReturnType, args);
             return new ReturnMessage(result, args, args.Length, call.LogicalCallContext, call);
         }
 
-        private object Call(string name, Type returnType, object[] args)
+        private object Call(string member, string name, Type returnType, object[] args)
         {
             Func<object[], object> method;
             if (Methods.TryGetValue(name, out method))
@@ -104,7 +104,7 @@ namespace VisualStudio
                 Properties[property] = args[0];
                 return null;
             }
-            throw new NotImplementedException(GetProxiedType().Name + "." + name);
+            throw new NotImplementedException(member);
         }
 
         /// <summary>

@@ -61,6 +61,16 @@ namespace NationalInstruments.Cvi.VS2008.Tests
             Assert.Contains("DllMain", source);
             Assert.Contains("#include \"Scope.h\"", source);
             Assert.Contains("#ifndef __SCOPE_H__", File.ReadAllText(Path.Combine(folder, "Scope", "Scope.h")));
+            int contexts = 0;
+            foreach (SolutionConfiguration configuration in Host.Ide.Solution.SolutionBuild.SolutionConfigurations)
+            {
+                foreach (SolutionContext context in configuration.SolutionContexts)
+                {
+                    Assert.True(context.ShouldBuild);
+                    contexts++;
+                }
+            }
+            Assert.Equal(4, contexts);
         }
 
         [Fact]
