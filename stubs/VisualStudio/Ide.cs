@@ -246,7 +246,8 @@ namespace VisualStudio
                 solutionConfiguration.Properties["Name"] = name[0];
                 solutionConfiguration.Properties["PlatformName"] = name[1];
                 solutionConfiguration.Properties["SolutionContexts"] = new Automation(typeof(SolutionContexts)).Proxy;
-                solutionConfiguration.Methods["Activate"] = a => { _solutionConfigurations.Properties["Active"] = solutionConfiguration.Proxy; return null; };
+                // Activating a configuration changes nothing that the add-in reads.
+                solutionConfiguration.Methods["Activate"] = a => null;
                 _solutionConfigurations.Items.Add(solutionConfiguration.Proxy);
             }
             Automation context = new Automation(typeof(SolutionContext));
