@@ -6,6 +6,7 @@ namespace NationalInstruments.Cvi.VS2008
     using Microsoft.Win32;
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.IO;
 
     /// <summary>
@@ -282,12 +283,11 @@ namespace NationalInstruments.Cvi.VS2008
                                     _highestCviVersion         = currVersion;
                                     _highestCviVersionRegKeyStr = key;
                                     _highestCviVersionStr       = key.Replace(".", string.Empty);
-                                    // Opens the subkey once for the check and again for the read,
-                                    // and neither handle is disposed. A missing subkey throws
-                                    // here, which skips this key.
-                                    if (cviKey.OpenSubKey(key).GetValue(VersionYearValueStr) != null)
+                                    // A missing subkey throws here, which skips this key.
+                                    using (RegistryKey versionKey = cviKey.OpenSubKey(key))
+                                    if (versionKey.GetValue(VersionYearValueStr) != null)
                                     {
-                                        _highestCviVersionYearStr = (String)cviKey.OpenSubKey(key).GetValue(VersionYearValueStr);
+                                        _highestCviVersionYearStr = (String)versionKey.GetValue(VersionYearValueStr);
                                     }
                                 }
                             }
@@ -601,10 +601,9 @@ namespace NationalInstruments.Cvi.VS2008
                         foreach (string libPath in libs)
                         {
                             string lib = Path.GetFileName(libPath);
-                            // The duplicate check uses the file name as found on disk, but the
-                            // list stores it lowercased, so a name in mixed case can be added
-                            // twice. fpcustom.lib is always left out.
-                            if (!allLibs.Contains(lib) && !StringUtil.CompareNoCase(lib, FpCustomLib))
+                            // The list stores the name lowercased, and the duplicate check
+                            // compares it so. fpcustom.lib is always left out.
+                            if (!allLibs.Contains(lib.ToLower()) && !StringUtil.CompareNoCase(lib, FpCustomLib))
                             {
                                 allLibs.Add(lib.ToLower());
                             }
@@ -622,7 +621,7 @@ namespace NationalInstruments.Cvi.VS2008
                         foreach (string filePath in dirFiles)
                         {
                             string fileString = Path.GetFileName(filePath);
-                            if (!allLibs.Contains(fileString) && !StringUtil.CompareNoCase(fileString, FpCustomLib))
+                            if (!allLibs.Contains(fileString.ToLower()) && !StringUtil.CompareNoCase(fileString, FpCustomLib))
                             {
                                 allLibs.Add(fileString.ToLower());
                             }
@@ -787,15 +786,15 @@ namespace NationalInstruments.Cvi.VS2008
             /// <returns></returns>
             private static List<string> GetUserLibraries(double version)
             {
-                // Formats the version the same way the registry key names are written: 9.0 becomes
-                // "9.0", not "9".
-                string tempStrVer = version.ToString ("0.0##############");
+                // Formats the version the same way the registry key names are written, in any
+                // locale: 9.0 becomes "9.0", not "9" or "9,0".
+                string tempStrVer = version.ToString ("0.0##############", CultureInfo.InvariantCulture);
                 string actualRegKeyStr = String.Format("{0}{1}{2}", CviKey, tempStrVer, LibrariesKey);
                 // If the current user has no Libraries key for the requested version, the highest
                 // installed version's key is used instead.
                 if (!RegistryUtil.KeyExists(Registry.CurrentUser, actualRegKeyStr))
                 {
-                    tempStrVer = HighestInstalledVersion.ToString ("0.0##############");
+                    tempStrVer = HighestInstalledVersion.ToString ("0.0##############", CultureInfo.InvariantCulture);
                     actualRegKeyStr = String.Format("{0}{1}{2}", CviKey, tempStrVer, LibrariesKey);
                 }
                 

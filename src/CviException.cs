@@ -15,7 +15,7 @@ namespace NationalInstruments.Cvi.VS2008
 
         /// <summary>
         /// The stack trace is read here, before the exception is thrown, so it is usually empty at
-        /// this point; the override below keeps whatever value was captured.
+        /// this point; the override below then gives the trace of the throw.
         /// </summary>
         public CviException(string errorMessage) : base(errorMessage)
         {
@@ -47,11 +47,11 @@ namespace NationalInstruments.Cvi.VS2008
 
         /// <summary>
         /// Returns the captured trace rather than the runtime's own, so wrapping keeps the inner
-        /// exception's stack trace.
+        /// exception's stack trace; with none captured, the runtime's own.
         /// </summary>
         public override string StackTrace
         {
-            get { return _stackTrace; }
+            get { return String.IsNullOrEmpty(_stackTrace) ? base.StackTrace : _stackTrace; }
         }
 
         public string Details

@@ -172,6 +172,7 @@ namespace NationalInstruments.Cvi.VS2008
                 return false;
             }
 
+            FileStream fs = null;
             try
             {
                 int     count;
@@ -180,7 +181,7 @@ namespace NationalInstruments.Cvi.VS2008
                 byte[]  headerBuffer = new byte[100];
                 
                 // Open a binary reader on the current lib file
-                FileStream fs = new FileStream(Path, FileMode.Open, FileAccess.Read);
+                fs = new FileStream(Path, FileMode.Open, FileAccess.Read);
 
                 // If it does not have the proper signature, then it is not a valid .lib file
                 count = fs.Read(headerBuffer, 0, archSignature.Length);
@@ -299,6 +300,14 @@ namespace NationalInstruments.Cvi.VS2008
             {
                 return false;
             }
+            finally
+            {
+                // Every early return and failure closes the file too.
+                if (fs != null)
+                {
+                    fs.Close();
+                }
+            }
         }
 
         /// <summary>
@@ -318,10 +327,11 @@ namespace NationalInstruments.Cvi.VS2008
             // 0x8664 means x64.
             byte[] buffer = new byte[20];
 
+            FileStream fs = null;
             try
             {
                 // Open a binary reader on the current obj file
-                FileStream fs = new FileStream(Path, FileMode.Open, FileAccess.Read);
+                fs = new FileStream(Path, FileMode.Open, FileAccess.Read);
 
                 // Read Magic number from COFF Header
                 if (fs.Read(buffer, 0, 2) != 2)
@@ -340,6 +350,14 @@ namespace NationalInstruments.Cvi.VS2008
             catch
             {
                 return false;
+            }
+            finally
+            {
+                // Every early return and failure closes the file too.
+                if (fs != null)
+                {
+                    fs.Close();
+                }
             }
         }
 

@@ -220,19 +220,20 @@ namespace NationalInstruments.Cvi.VS2008
 							if (GetFunctionPanelPath(filename, fpName, out fpAutoLoadPath))
 							{
 								// add this autoload panel
-								if (!StringUtil.CollectionContainsNoCase(fps, fpAutoLoadPath))
+								bool listed = StringUtil.CollectionContainsNoCase(fps, fpAutoLoadPath);
+								if (!listed)
 								{
 									fps.Add(fpAutoLoadPath);
 								}
 
-								// check if we need to recursively process
-								if (recurse)
+								// check if we need to recursively process; a panel already
+								// listed has been processed, so cycles end here
+								if (recurse && !listed)
 								{
 									// Recursion passes the same list, so panels from every level
 									// collect in one list. A nested failure throws here, and the
 									// catch below clears the whole list, not just this level's
-									// entries. A panel that loads itself again before any failure
-									// has no guard against cycles.
+									// entries.
 									if (!GetAutoLoadedPanels(fpAutoLoadPath, fps, true))
 									{
 										// error parsing the panels so rollback

@@ -308,9 +308,11 @@ namespace NationalInstruments.Cvi.VS2008
 
         protected override void RollBack()
         {
-            if(VsDTE.IsInitialized && VsDTE.Instance.Solution.IsOpen)
+            // Only a solution the wizard created is closed, without saving; a solution the
+            // project was added to stays open.
+            bool closeSolution = (CreateOption == SolutionCreateOption.CloseSolution);
+            if(closeSolution && VsDTE.IsInitialized && VsDTE.Instance.Solution.IsOpen)
             {            
-                // The solution is closed without saving, so unsaved changes in it are lost.
                 VsDTE.Instance.Solution.Close(false);
             }
 
@@ -318,7 +320,7 @@ namespace NationalInstruments.Cvi.VS2008
             do
             {                
                 System.Threading.Thread.Sleep(100);
-            } while (VsDTE.IsInitialized && VsDTE.Instance.Solution.IsOpen);
+            } while (closeSolution && VsDTE.IsInitialized && VsDTE.Instance.Solution.IsOpen);
             
             // Directory.Delete operations should not run until the solution is closed.
             if (System.IO.Directory.Exists(ProjectDir))
@@ -327,9 +329,9 @@ namespace NationalInstruments.Cvi.VS2008
             }
 
             // When the solution defaults to the project directory this finds nothing left;
-            // otherwise it deletes the parent of the project directory recursively, including any
-            // other content there.
-            if (System.IO.Directory.Exists(SolutionDir))
+            // otherwise the parent of the project directory is deleted only when nothing else is
+            // in it.
+            if (System.IO.Directory.Exists(SolutionDir) && System.IO.Directory.GetFileSystemEntries(SolutionDir).Length == 0)
             {
                 System.IO.Directory.Delete(SolutionDir, true);
             }
@@ -542,9 +544,9 @@ namespace NationalInstruments.Cvi.VS2008
                 Microsoft.VisualStudio.VCProjectEngine.VCLinkerTool linkerTool = idlTools.Item(LinkerTool) as Microsoft.VisualStudio.VCProjectEngine.VCLinkerTool;
                 Microsoft.VisualStudio.VCProjectEngine.VCPostBuildEventTool postBuildEventTool = idlTools.Item(PostBuildEventTool) as Microsoft.VisualStudio.VCProjectEngine.VCPostBuildEventTool;
 
-                // Configuration names are compared exactly, so only a configuration named "Debug"
-                // gets debug settings; all others are treated as release.
-                bool isDebugConfig = (idlConfig.Name == "Debug");
+                // Configuration names are compared exactly, without the platform, so only a
+                // configuration named "Debug" gets debug settings; all others are treated as release.
+                bool isDebugConfig = (idlConfig.ConfigurationName == "Debug");
                 // Any platform other than "x64" uses the 32-bit preprocessor definitions.
                 bool isX64Config = ((Microsoft.VisualStudio.VCProjectEngine.VCPlatform)idlConfig.Platform).Name == "x64";
 

@@ -112,6 +112,11 @@ namespace NationalInstruments.Cvi.VS2008
             }
             catch (Exception e)
             {
+                // A transform that fails partway leaves no partial output file behind.
+                if (File.Exists(outputFile))
+                {
+                    File.Delete(outputFile);
+                }
                 String debugInfo = e.Message + "\n" + "dataFile: " + dataFile + TemplateFileOutput + templateFile + OutputFileOutput + outputFile;
                 throw new CviException(Resources.UnableToGenerateFileFromTemplate, debugInfo, e);
             }

@@ -104,7 +104,7 @@ namespace VisualStudio
                 Automation configuration = new Automation(typeof(VCConfiguration), element);
                 Automation platform = new Automation(typeof(VCPlatform));
                 Automation tools = new Automation(typeof(IVCCollection));
-                configuration.Properties["Name"] = name[0];
+                configuration.Properties["ConfigurationName"] = name[0];
                 configuration.Properties["Platform"] = platform.Proxy;
                 configuration.Properties["Tools"] = tools.Proxy;
                 platform.Properties["Name"] = name[1];

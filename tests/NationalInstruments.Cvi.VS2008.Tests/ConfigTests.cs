@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Microsoft.VisualStudio.VCProjectEngine;
 using Microsoft.Win32;
 using Xunit;
@@ -55,6 +57,7 @@ namespace NationalInstruments.Cvi.VS2008.Tests
         public void AUserLibraryIsLookedUpUnderTheProjectsVersion()
         {
             const string libraries = @"Software\National Instruments\CVI\9.0\Libraries";
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(libraries))
             {
                 key.SetValue("Library 1", Path.Combine(Host.CviDir, "toolslib", "toolbox", "toolbox.obj"));
@@ -63,9 +66,13 @@ namespace NationalInstruments.Cvi.VS2008.Tests
             {
                 Assert.True(Config.CVI.IsUserLibrary("toolbox.obj", 900));
                 Assert.False(Config.CVI.IsUserLibrary("toolbox.obj", 910));
+                // The key is named the same where a comma separates decimals.
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                Assert.True(Config.CVI.IsUserLibrary("toolbox.obj", 900));
             }
             finally
             {
+                Thread.CurrentThread.CurrentCulture = culture;
                 Registry.CurrentUser.DeleteSubKeyTree(@"Software\National Instruments\CVI\9.0");
             }
         }

@@ -47,17 +47,38 @@ namespace NationalInstruments.Cvi.VS2008.Tests
             return path;
         }
 
-        /// <summary>A function panel of the given file format version.</summary>
-        public static string Fp(string folder, string file, int magic, int version)
+        /// <summary>
+        /// A function panel of the given file format version, which auto-loads the panels named.
+        /// </summary>
+        public static string Fp(string folder, string file, int magic, int version, params string[] autoLoaded)
         {
             string path = Write(folder, file, string.Empty);
-            byte[] panel = new byte[48];
-            BitConverter.GetBytes(magic).CopyTo(panel, 0);
-            BitConverter.GetBytes(version).CopyTo(panel, 4);
-            Array.Reverse(panel, 0, 4);
-            Array.Reverse(panel, 4, 4);
-            File.WriteAllBytes(path, panel);
+            MemoryStream panel = new MemoryStream();
+            panel.Write(BigEndian(magic), 0, 4);
+            panel.Write(BigEndian(version), 0, 4);
+            panel.SetLength(48);
+            if (autoLoaded.Length > 0)
+            {
+                // At 36, the position of the list: its count, then each name's length and name.
+                panel.Position = 36;
+                panel.Write(BigEndian(48), 0, 4);
+                panel.Position = 48;
+                panel.Write(BigEndian(autoLoaded.Length), 0, 4);
+                foreach (string name in autoLoaded)
+                {
+                    panel.Write(BigEndian(name.Length), 0, 4);
+                    panel.Write(Encoding.ASCII.GetBytes(name), 0, name.Length);
+                }
+            }
+            File.WriteAllBytes(path, panel.ToArray());
             return path;
+        }
+
+        private static byte[] BigEndian(int value)
+        {
+            byte[] bytes = BitConverter.GetBytes(value);
+            Array.Reverse(bytes);
+            return bytes;
         }
     }
 }

@@ -120,6 +120,51 @@ namespace NationalInstruments.Cvi.VS2008.Tests
             Assert.Equal("Help topic: " + Config.HelpKeywords.ProjectWizardHelpKeyword + Environment.NewLine, output.ToString());
         }
 
+        /// <summary>Chooses a C source on the wizard's page and presses Finish.</summary>
+        private static void FinishWithACSource(Form form)
+        {
+            Host.Find<RadioButton>(form, "_cFileRadioButton").PerformClick();
+            Host.Finish(form);
+        }
+
+        [Fact]
+        public void AFailureShowsWhereItWasThrownAndLeavesTheRestOfTheSolutionFolder()
+        {
+            string folder = Host.NewFolder();
+            CviFiles.Write(folder, "keep.txt", "keep");
+            // A source file already there makes generating it fail.
+            CviFiles.Write(folder, Path.Combine("Scope", "Scope.c"), "old");
+            string stackTrace = null;
+
+            wizardResult result = Host.WithDialogs(() => Program.RunWizard(Host.Ide, new CviProjectWizard(), "Scope", Path.Combine(folder, "Scope"), "Bench"),
+                                                   FinishWithACSource,
+                                                   form => { stackTrace = Host.Find<TextBox>(form, "_stackTraceTextBox").Text; Host.Close(form); });
+            Assert.Equal(wizardResult.wizardResultFailure, result);
+            Assert.Contains("XslProcessor.GenerateFileFromTemplate", stackTrace);
+            Assert.True(File.Exists(Path.Combine(folder, "keep.txt")));
+        }
+
+        [Fact]
+        public void AFailureKeepsTheOpenSolutionThatTheProjectWasAddedTo()
+        {
+            string folder = Host.NewFolder();
+            string existing = Path.Combine(folder, "Existing.vcproj");
+            File.Copy(Path.Combine(Program.Folder, "VCWizards", "CviProjWiz", "Default.vcproj"), existing);
+            Host.Ide.Solution.Close(false);
+            Host.Ide.Open(existing);
+            CviFiles.Write(folder, Path.Combine("Scope", "Scope.c"), "old");
+            // The IDE's context for a new project added to the open solution.
+            object[] contextParams = { string.Empty, "Scope", Path.Combine(folder, "Scope"), Program.Folder, false, string.Empty, false };
+            object[] customParams = new object[0];
+            wizardResult result = wizardResult.wizardResultSuccess;
+
+            Host.WithDialogs(() => { new CviProjectWizard().Execute(Host.Ide.Dte, IntPtr.Zero, ref contextParams, ref customParams, ref result); return result; },
+                             FinishWithACSource, Host.Close);
+            Assert.Equal(wizardResult.wizardResultFailure, result);
+            Assert.True(Host.Ide.Solution.IsOpen);
+            Assert.Contains(existing, Host.Ide.ProjectFiles);
+        }
+
         [Fact]
         public void BacksOutWithAMessageWhenCviIsNotInstalled()
         {

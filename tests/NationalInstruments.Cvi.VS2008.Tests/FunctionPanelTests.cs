@@ -20,6 +20,18 @@ namespace NationalInstruments.Cvi.VS2008.Tests
             Assert.True(FunctionPanel.IsSupported(CviFiles.Fp(folder, "v4.fp", Magic, 4)));
         }
 
+        [Fact]
+        public void PanelsThatAutoLoadThemselvesOrEachOtherAreListedOnce()
+        {
+            string folder = Host.NewFolder();
+            string panel = CviFiles.Fp(folder, "a.fp", Magic, 5, "a.fp", "b.fp");
+            CviFiles.Fp(folder, "b.fp", Magic, 5, "a.fp");
+
+            List<string> panels = new List<string>();
+            Assert.True(FunctionPanel.GetAutoLoadedPanels(panel, panels));
+            Assert.Equal(new[] { folder + "\\a.fp", folder + "\\b.fp" }, panels);
+        }
+
         private static List<CviProjectFile> Files(string panel, bool expected, bool headerExpected, bool implExpected)
         {
             List<CviProjectFile> files = new List<CviProjectFile>();
