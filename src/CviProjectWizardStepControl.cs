@@ -1,189 +1,277 @@
+using System;
+using System.ComponentModel;
+using System.Windows.Forms;
+
 namespace NationalInstruments.Cvi.VS2008
 {
-	partial class CviProjectWizardStepControl
-	{
-		/// <summary>
-		/// Each Panel is its own radio group, so selecting a button only clears the other buttons
-		/// in the same panel.
-		/// </summary>
-		private System.Windows.Forms.Panel _targetPanel;
-		private System.Windows.Forms.Label _targetLabel;
-		private System.Windows.Forms.RadioButton _win32ExeRadioButton;
-		private System.Windows.Forms.RadioButton _win32DllRadioButton;
-		private System.Windows.Forms.RadioButton _win32LibRadioButton;
-		private System.Windows.Forms.Panel _rtSupportPanel;
-		private System.Windows.Forms.Label _rtSupportLabel;
-		private System.Windows.Forms.RadioButton _fullRtSupportRadioButton;
-		private System.Windows.Forms.RadioButton _instrDriverRtSupportRadioButton;
-		private System.Windows.Forms.Panel _codeGenPanel;
-		private System.Windows.Forms.Label _codeGenLabel;
-		private System.Windows.Forms.RadioButton _cppFileRadioButton;
-		private System.Windows.Forms.RadioButton _cFileRadioButton;
-		private System.Windows.Forms.RadioButton _noSourceRadioButton;
+    /// <summary>
+    /// A Windows Forms UserControl that will be displayed as part of the CVI project
+    /// wizard.  This control will be created by the NewCviProject component and added
+    /// to the VsiDialogWindow.  
+    /// </summary>
+    [ToolboxItem(false)]
+    internal partial class CviProjectWizardStepControl : WizardStepControl
+    {
+        #region Fields
 
-		/// <summary> 
-		/// Required designer variable.
-		/// </summary>
-		private System.ComponentModel.Container components = null;
+        /// <summary>
+        /// These constants are not read anywhere in this part of the class.
+        /// </summary>
+        private const int NumberOfTabItems          = 3;
+        private const string WizardOptionsSetting   = "WIZARD_OPTIONS";
 
-		#region Component Designer generated code
-		/// <summary> 
-		/// Required method for Designer support - do not modify 
-		/// the contents of this method with the code editor.
-		/// </summary>
-		private void InitializeComponent() {
-			this._rtSupportPanel = new System.Windows.Forms.Panel();
-			this._instrDriverRtSupportRadioButton = new System.Windows.Forms.RadioButton();
-			this._fullRtSupportRadioButton = new System.Windows.Forms.RadioButton();
-			this._rtSupportLabel = new System.Windows.Forms.Label();
-			this._codeGenPanel = new System.Windows.Forms.Panel();
-			this._noSourceRadioButton = new System.Windows.Forms.RadioButton();
-			this._cFileRadioButton = new System.Windows.Forms.RadioButton();
-			this._cppFileRadioButton = new System.Windows.Forms.RadioButton();
-			this._codeGenLabel = new System.Windows.Forms.Label();
-			this._targetPanel = new System.Windows.Forms.Panel();
-			this._win32LibRadioButton = new System.Windows.Forms.RadioButton();
-			this._win32DllRadioButton = new System.Windows.Forms.RadioButton();
-			this._win32ExeRadioButton = new System.Windows.Forms.RadioButton();
-			this._targetLabel = new System.Windows.Forms.Label();
-			this._rtSupportPanel.SuspendLayout();
-			this._codeGenPanel.SuspendLayout();
-			this._targetPanel.SuspendLayout();
-			this.SuspendLayout();
-			// 
-			// _rtSupportPanel
-			// 
-			this._rtSupportPanel.Controls.Add(this._instrDriverRtSupportRadioButton);
-			this._rtSupportPanel.Controls.Add(this._fullRtSupportRadioButton);
-			this._rtSupportPanel.Controls.Add(this._rtSupportLabel);
-			this._rtSupportPanel.Location = new System.Drawing.Point(244, 4);
-			this._rtSupportPanel.Name = "_rtSupportPanel";
-			this._rtSupportPanel.Size = new System.Drawing.Size(232, 104);
-			this._rtSupportPanel.TabIndex = 1;
-			// 
-			// _instrDriverRtSupportRadioButton
-			// 
-			this._instrDriverRtSupportRadioButton.Location = new System.Drawing.Point(24, 56);
-			this._instrDriverRtSupportRadioButton.Name = "_instrDriverRtSupportRadioButton";
-			this._instrDriverRtSupportRadioButton.Size = new System.Drawing.Size(200, 19);
-			this._instrDriverRtSupportRadioButton.TabIndex = 1;
-			this._instrDriverRtSupportRadioButton.TabStop = true;
-			// 
-			// _fullRtSupportRadioButton
-			// 
-			this._fullRtSupportRadioButton.Location = new System.Drawing.Point(24, 32);
-			this._fullRtSupportRadioButton.Name = "_fullRtSupportRadioButton";
-			this._fullRtSupportRadioButton.Size = new System.Drawing.Size(200, 19);
-			this._fullRtSupportRadioButton.TabIndex = 0;
-			this._fullRtSupportRadioButton.TabStop = true;
-			// 
-			// _rtSupportLabel
-			// 
-			this._rtSupportLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
-			this._rtSupportLabel.Location = new System.Drawing.Point(8, 8);
-			this._rtSupportLabel.Name = "_rtSupportLabel";
-			this._rtSupportLabel.Size = new System.Drawing.Size(216, 16);
-			this._rtSupportLabel.TabIndex = 0;
-			// 
-			// _codeGenPanel
-			// 
-			this._codeGenPanel.Controls.Add(this._noSourceRadioButton);
-			this._codeGenPanel.Controls.Add(this._cFileRadioButton);
-			this._codeGenPanel.Controls.Add(this._cppFileRadioButton);
-			this._codeGenPanel.Controls.Add(this._codeGenLabel);
-			this._codeGenPanel.Location = new System.Drawing.Point(4, 124);
-			this._codeGenPanel.Name = "_codeGenPanel";
-			this._codeGenPanel.Size = new System.Drawing.Size(232, 104);
-			this._codeGenPanel.TabIndex = 2;
-			// 
-			// _noSourceRadioButton
-			// 
-			this._noSourceRadioButton.Location = new System.Drawing.Point(24, 80);
-			this._noSourceRadioButton.Name = "_noSourceRadioButton";
-			this._noSourceRadioButton.Size = new System.Drawing.Size(200, 19);
-			this._noSourceRadioButton.TabIndex = 2;
-			this._noSourceRadioButton.TabStop = true;
-			// 
-			// _cFileRadioButton
-			// 
-			this._cFileRadioButton.Location = new System.Drawing.Point(24, 56);
-			this._cFileRadioButton.Name = "_cFileRadioButton";
-			this._cFileRadioButton.Size = new System.Drawing.Size(200, 19);
-			this._cFileRadioButton.TabIndex = 1;
-			this._cFileRadioButton.TabStop = true;
-			// 
-			// _cppFileRadioButton
-			// 
-			this._cppFileRadioButton.Location = new System.Drawing.Point(24, 32);
-			this._cppFileRadioButton.Name = "_cppFileRadioButton";
-			this._cppFileRadioButton.Size = new System.Drawing.Size(200, 19);
-			this._cppFileRadioButton.TabIndex = 0;
-			this._cppFileRadioButton.TabStop = true;
-			// 
-			// _codeGenLabel
-			// 
-			this._codeGenLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
-			this._codeGenLabel.Location = new System.Drawing.Point(8, 8);
-			this._codeGenLabel.Name = "_codeGenLabel";
-			this._codeGenLabel.Size = new System.Drawing.Size(216, 16);
-			this._codeGenLabel.TabIndex = 0;
-			// 
-			// _targetPanel
-			// 
-			this._targetPanel.Controls.Add(this._win32LibRadioButton);
-			this._targetPanel.Controls.Add(this._win32DllRadioButton);
-			this._targetPanel.Controls.Add(this._win32ExeRadioButton);
-			this._targetPanel.Controls.Add(this._targetLabel);
-			this._targetPanel.Location = new System.Drawing.Point(4, 4);
-			this._targetPanel.Name = "_targetPanel";
-			this._targetPanel.Size = new System.Drawing.Size(232, 104);
-			this._targetPanel.TabIndex = 0;
-			// 
-			// _win32LibRadioButton
-			// 
-			this._win32LibRadioButton.Location = new System.Drawing.Point(24, 80);
-			this._win32LibRadioButton.Name = "_win32LibRadioButton";
-			this._win32LibRadioButton.Size = new System.Drawing.Size(216, 19);
-			this._win32LibRadioButton.TabIndex = 2;
-			this._win32LibRadioButton.TabStop = true;
-			// 
-			// _win32DllRadioButton
-			// 
-			this._win32DllRadioButton.Location = new System.Drawing.Point(24, 56);
-			this._win32DllRadioButton.Name = "_win32DllRadioButton";
-			this._win32DllRadioButton.Size = new System.Drawing.Size(216, 19);
-			this._win32DllRadioButton.TabIndex = 1;
-			this._win32DllRadioButton.TabStop = true;
-			// 
-			// _win32ExeRadioButton
-			// 
-			this._win32ExeRadioButton.Location = new System.Drawing.Point(24, 32);
-			this._win32ExeRadioButton.Name = "_win32ExeRadioButton";
-			this._win32ExeRadioButton.Size = new System.Drawing.Size(216, 19);
-			this._win32ExeRadioButton.TabIndex = 0;
-			this._win32ExeRadioButton.TabStop = true;
-			// 
-			// _targetLabel
-			// 
-			this._targetLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
-			this._targetLabel.Location = new System.Drawing.Point(8, 8);
-			this._targetLabel.Name = "_targetLabel";
-			this._targetLabel.Size = new System.Drawing.Size(216, 16);
-			this._targetLabel.TabIndex = 0;
-			// 
-			// CviProjectWizardStepControl
-			// 
-			this.Controls.Add(this._targetPanel);
-			this.Controls.Add(this._rtSupportPanel);
-			this.Controls.Add(this._codeGenPanel);
-			this.Name = "CviProjectWizardStepControl";
-			this.Size = new System.Drawing.Size(496, 379);
-			this._rtSupportPanel.ResumeLayout(false);
-			this._codeGenPanel.ResumeLayout(false);
-			this._targetPanel.ResumeLayout(false);
-			this.ResumeLayout(false);
+        // Internal exception error
+        private const string TargetOptionStateError = "Unreachable State - Unaccounted target option.";
 
-		}
-		#endregion
-	}
-}
+        // The wizard options chosen for the project being created
+        private CviProjectWizardOptions _wizardOptions;
+
+        #endregion
+
+        #region Constructors
+
+        /// <summary>
+        /// Creates a new instance of this step control using the default project wizard options.
+        /// </summary>
+        public CviProjectWizardStepControl() : this(new CviProjectWizardOptions())
+        {
+        }
+
+        /// <summary>
+        /// Creates a new instance of this step control using the given project wizard options.
+        /// </summary>
+        /// <param name="wizardOptions">The wizard options to initialize the project from.</param>
+        public CviProjectWizardStepControl(CviProjectWizardOptions wizardOptions)
+        {
+            // Required for Windows.Forms Class Composition Designer support
+            InitializeComponent();
+
+            // Store the wizard options
+            _wizardOptions = wizardOptions;
+            
+            // Initialize UI Components
+            _targetLabel.Text             = Resources.CviProjectWizard_StepWindow_TargetLabel;            
+            _win32ExeRadioButton.Text     = Resources.CviProjectWizard_StepWindow_ExeRadioButton;
+            _win32DllRadioButton.Text     = Resources.CviProjectWizard_StepWindow_DllRadioButton;
+            _win32LibRadioButton.Text     = Resources.CviProjectWizard_StepWindow_LibRadioButton;
+
+            _rtSupportLabel.Text          = Resources.CviProjectWizard_StepWindow_RtSupportLabel;
+            // The run-time support texts are assigned here rather than in the designer, so they
+            // come from the resource file.
+            _fullRtSupportRadioButton.Text        = Resources.CviProjectWizard_StepWindow_FullRtSupportRadioButton;
+            _instrDriverRtSupportRadioButton.Text = Resources.CviProjectWizard_StepWindow_InstrDriverRtSupportRadioButton;
+            
+            _codeGenLabel.Text            = Resources.CviProjectWizard_StepWindow_CodeGenLabel;
+            _cppFileRadioButton.Text      = Resources.CviProjectWizard_StepWindow_CppFileRadioButton;
+            _cFileRadioButton.Text        = Resources.CviProjectWizard_StepWindow_CFileRadioButton;
+            _noSourceRadioButton.Text     = Resources.CviProjectWizard_StepWindow_NoSourceRadioButton;
+
+            // Wire up event handlers
+            _win32ExeRadioButton.CheckedChanged        += new EventHandler(OnExeChecked);
+            _win32DllRadioButton.CheckedChanged        += new EventHandler(OnDllChecked);
+            _win32LibRadioButton.CheckedChanged        += new EventHandler(OnLibChecked);
+
+            _fullRtSupportRadioButton.CheckedChanged          += new EventHandler(OnFullRtChecked);
+            _instrDriverRtSupportRadioButton.CheckedChanged   += new EventHandler(OnInstrDriverChecked);
+
+            _cppFileRadioButton.CheckedChanged         += new EventHandler(OnCppFileChecked);
+            _cFileRadioButton.CheckedChanged           += new EventHandler(OnCFileChecked);
+            _noSourceRadioButton.CheckedChanged        += new EventHandler(OnNoSourceChecked);
+            
+        }
+
+        #endregion
+
+        #region Overriden methods
+
+        /// <summary>
+        /// Only the designer container is disposed here; the child controls are released by the
+        /// base Dispose through the Controls collection.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            
+            base.Dispose(disposing);
+        }
+ 
+        /// <summary>
+        /// The radio buttons are set from the options only once the control loads, so options
+        /// passed to the constructor show up even though the handlers are already wired.
+        /// </summary>
+        protected override void OnLoad(EventArgs e)
+        {
+            // Update the UI state to set the radio buttons to match the wizard options
+            SyncUiState();
+
+            // Resize correctly
+            Refresh();
+        }
+  
+        #endregion
+
+        #region Methods
+
+        /// <summary>
+        /// Uses the _wizardOptions variable to update the radio buttons to the appropriate state.
+        /// Also, used to enable and disable certain radio buttons based on the state.
+        /// </summary>
+        private void SyncUiState()
+        {
+            // Initialize the state of the radio buttons
+
+            // Initialize the target region
+            _win32ExeRadioButton.Checked = _wizardOptions.Target == TargetOption.Exe;
+            // Each assignment that checks a button raises its CheckedChanged handler, which writes
+            // the options and calls this method again; the nested call sees the same values, so it
+            // stops after one extra pass.
+            _win32DllRadioButton.Checked = _wizardOptions.Target == TargetOption.Dll;
+            _win32LibRadioButton.Checked = _wizardOptions.Target == TargetOption.Lib;
+            
+            // Buttons - Will unselect others upon selection and event will be fired
+            _fullRtSupportRadioButton.Checked          = _wizardOptions.Runtime == RtSupportOption.Full;
+            // Because the Target buttons are in a separate panel, the run-time buttons only clear
+            // each other and never touch the target or code choices.
+            _instrDriverRtSupportRadioButton.Checked   = _wizardOptions.Runtime == RtSupportOption.InstrDriver;
+
+            // A Code value that matches none of the three buttons leaves all three unchecked, so
+            // no source choice is shown.
+            _cppFileRadioButton.Checked                = _wizardOptions.Code == CodeGenOption.CppFile;
+            _cFileRadioButton.Checked                  = _wizardOptions.Code == CodeGenOption.CFile;
+            _noSourceRadioButton.Checked               = _wizardOptions.Code == CodeGenOption.None;
+
+            // Disable radio buttons depending on the target
+            // Switch into target option
+            switch (_wizardOptions.Target)
+            {
+                // Exe and Dll both enable the run-time group. Only Lib disables it, and the stored
+                // Runtime value stays as it was.
+                case TargetOption.Exe:
+                    // No Restrictions for the exe - all radio buttons are enabled.
+                    _fullRtSupportRadioButton.Enabled = true;
+                    _instrDriverRtSupportRadioButton.Enabled = true;
+                    break;
+                case TargetOption.Dll:
+                    // All buttons enabled.
+                    _fullRtSupportRadioButton.Enabled = true;
+                    _instrDriverRtSupportRadioButton.Enabled = true;
+                    break;
+                // Disabling the buttons does not clear Runtime, so switching Lib back to Exe
+                // restores the earlier run-time choice.
+                case TargetOption.Lib:
+                    // Disable the run-time support options
+                    _fullRtSupportRadioButton.Enabled = false;
+                    _instrDriverRtSupportRadioButton.Enabled = false;
+                    break;
+            }
+        }
+
+        #endregion
+
+        #region Evenet Handling Methods
+
+        /// <summary>
+        /// Handles Check events for the Win32 Exe Radio Button
+        /// </summary>
+        private void OnExeChecked(object sender, EventArgs e)
+        {
+            // CheckedChanged also fires on the button being cleared, so this test makes only the
+            // newly selected button update the options.
+            if (_win32ExeRadioButton.Checked)
+            {
+                _wizardOptions.Target = TargetOption.Exe;
+                SyncUiState();
+            }
+        }
+
+        /// <summary>
+        /// Handles Check events for the Win32 Dll Radio Button
+        /// </summary>
+        private void OnDllChecked(object sender, EventArgs e)
+        {
+            if (_win32DllRadioButton.Checked)
+            {
+                _wizardOptions.Target = TargetOption.Dll;
+                SyncUiState();
+            }
+        }
+
+        /// <summary>
+        /// Handles Check events for the Win32 Lib Radio Button
+        /// </summary>
+        private void OnLibChecked(object sender, EventArgs e)
+        {
+            if (_win32LibRadioButton.Checked)
+            {
+                _wizardOptions.Target = TargetOption.Lib;
+                SyncUiState();
+            }
+        }
+
+        /// <summary>
+        /// Handles Check events for the RT Support Full Radio Button
+        /// </summary>
+        private void OnFullRtChecked(object sender, EventArgs e)
+        {
+            if (_fullRtSupportRadioButton.Checked)
+            {
+                _wizardOptions.Runtime = RtSupportOption.Full;
+                SyncUiState();
+            }
+        }
+
+        /// <summary>
+        /// Handles Check events for the RT Support InstrDriver Radio Button
+        /// </summary>
+        private void OnInstrDriverChecked(object sender, EventArgs e)
+        {
+            if (_instrDriverRtSupportRadioButton.Checked)
+            {
+                _wizardOptions.Runtime = RtSupportOption.InstrDriver;
+                SyncUiState();
+            }
+        }
+
+        /// <summary>
+        /// Handles Check events for the Code C++ Radio Button
+        /// </summary>
+        private void OnCppFileChecked(object sender, EventArgs e)
+        {
+            if (_cppFileRadioButton.Checked)
+            {
+                _wizardOptions.Code = CodeGenOption.CppFile;
+                SyncUiState();
+            }
+        }
+
+        /// <summary>
+        /// Handles Check events for the Code C Radio Button
+        /// </summary>
+        private void OnCFileChecked(object sender, EventArgs e)
+        {
+            if (_cFileRadioButton.Checked)
+            {
+                _wizardOptions.Code = CodeGenOption.CFile;
+                SyncUiState();
+            }
+        }
+
+        /// <summary>
+        /// Handles Check events for the Code No Source File Radio Button.
+        /// </summary>
+        private void OnNoSourceChecked(object sender, EventArgs e)
+        {
+            if (_noSourceRadioButton.Checked)
+            {
+                _wizardOptions.Code = CodeGenOption.None;
+                SyncUiState();
+            }
+        }
+
+        #endregion
+
+    } // CviProjectWizardStepControl
+} // NationalInstruments.Cvi.VS2008

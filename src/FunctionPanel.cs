@@ -1,4 +1,4 @@
-// FunctionPanelParser.cs
+// FunctionPanel.cs
 //
 // Defines global constants and utility methods to manipulate function
 // panels

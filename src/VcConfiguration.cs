@@ -6,7 +6,7 @@ using Microsoft.VisualStudio.VCProjectEngine;
 namespace NationalInstruments.Cvi.VS2008
 {
   /*
-   *      vcConfiguration.cs contains the .NET wrappers for the various
+   *      VcConfiguration.cs contains the .NET wrappers for the various
    *      interfaces used to manipulate the compiler switches, linker switches,
    *      and the build configuration.
    */
