@@ -592,9 +592,9 @@ namespace NationalInstruments.Cvi.VS2008
                 List<string> allLibs = new List<string>();
                 bool is64Bit = ((VCPlatform) config.Platform).Name=="x64";
 
-                foreach (string maxLibDir in libDirs)
+                foreach (string cviDir in libDirs)
                 {
-                    string libDir = maxLibDir + ExtLibDirStr + PlatformDirStr((VCPlatform) config.Platform);
+                    string libDir = cviDir + ExtLibDirStr + PlatformDirStr((VCPlatform) config.Platform);
                     if (Directory.Exists(libDir))
                     {
                         string[] libs = Directory.GetFiles(libDir, "*.lib");
@@ -612,7 +612,7 @@ namespace NationalInstruments.Cvi.VS2008
 
                     // add non-machine type libs for builds that are not 64-bit
                     string dirString;
-                    dirString = maxLibDir + ExtLibDirStr;
+                    dirString = cviDir + ExtLibDirStr;
                     // Libs in the plain extlib folder are not platform-specific, so they are added
                     // only when the build is not x64.
                     if (Directory.Exists(dirString) && !is64Bit)
@@ -634,7 +634,7 @@ namespace NationalInstruments.Cvi.VS2008
 
                 foreach(string userLib in userLibs)
                 {
-                    bool tempBool = false;
+                    bool isDefaultLib = false;
                     // A user library whose file name is already a default lib is skipped when its
                     // path starts with one of the default linker input paths. Otherwise it is
                     // added quoted, even if the name matches.
@@ -643,13 +643,13 @@ namespace NationalInstruments.Cvi.VS2008
                         List<string> defaultInputs = CviProject.GetDefaultLinkerInputPaths(config);
                         foreach (string defaultInput in defaultInputs) {
                             if (StringUtil.CompareNoCaseUpToN(userLib, defaultInput, defaultInput.Length)) {
-                                tempBool = true;
+                                isDefaultLib = true;
                                 break;
                             }
                         }
                     }
                     // toolbox.obj and dataskt.lib are never added from user libraries.
-                    if (!tempBool && !StringUtil.CompareNoCase(ToolBoxObj, Path.GetFileName(userLib)) && !StringUtil.CompareNoCase(DataSocketLib, Path.GetFileName(userLib))) {
+                    if (!isDefaultLib && !StringUtil.CompareNoCase(ToolBoxObj, Path.GetFileName(userLib)) && !StringUtil.CompareNoCase(DataSocketLib, Path.GetFileName(userLib))) {
                         allLibs.Add(string.Format("\"{0}\"", userLib));
                     }
                 }
@@ -882,11 +882,11 @@ namespace NationalInstruments.Cvi.VS2008
                 }
                 else if (StringUtil.CompareNoCaseUpToN(filepath, HighestVersionCVIDir, HighestVersionCVIDir.Length))
                 {
-                    string lhs = filepath.Substring(HighestVersionCVIDir.Length);
+                    string relativePath = filepath.Substring(HighestVersionCVIDir.Length);
                     foreach(string dir in dirs)
                     {
-                        if(File.Exists(dir + lhs)) {
-                            return dir + lhs;
+                        if(File.Exists(dir + relativePath)) {
+                            return dir + relativePath;
                         }
                     }
                 }

@@ -24,9 +24,9 @@ namespace NationalInstruments.Cvi.VS2008 {
         private const string QuoteThenSemicolonFormat = "\"{0}\";";
         private const string CompilerDefinesFormat = ";{0}";
         private const string ProjectLibsFormat = " \"{0}\"";
-        private const string PostBuildEventsFormat1 = "mkdir \"$(OutDir)\\{0}\"\r\n";
-        private const string PostBuildEventsFormat2 = "copy \"{0}\" \"$(OutDir)\\{1}\"\r\n";
-        private const string PostBuildEventsFormat3 = "copy \"{0}\" \"$(OutDir)\"\r\n";
+        private const string PostBuildMkdirFormat = "mkdir \"$(OutDir)\\{0}\"\r\n";
+        private const string PostBuildCopyToSubDirectoryFormat = "copy \"{0}\" \"$(OutDir)\\{1}\"\r\n";
+        private const string PostBuildCopyFormat = "copy \"{0}\" \"$(OutDir)\"\r\n";
         /// <summary>
         /// Argument {0} receives the wizard's base preprocessor definition and {1} receives
         /// GetCompilerDefinesString. Every format uses both arguments.
@@ -355,17 +355,17 @@ namespace NationalInstruments.Cvi.VS2008 {
                     // GetSubDirectory returns an empty string, not null, for a directory outside
                     // PrjDir, so the empty check does the real filtering.
                     if (subDirectory != null && subDirectory != string.Empty) {
-                        string postBuildMkdirCommand = string.Format(PostBuildEventsFormat1, subDirectory);
+                        string postBuildMkdirCommand = string.Format(PostBuildMkdirFormat, subDirectory);
                         // The mkdir command is added only once for each subdirectory. The copy
                         // commands are not deduplicated.
                         if (!postBuildEvents.Contains(postBuildMkdirCommand)) {
                             postBuildEvents.Add(postBuildMkdirCommand);
                         }
-                        postBuildEvents.Add(string.Format(PostBuildEventsFormat2, file.Path, subDirectory));
+                        postBuildEvents.Add(string.Format(PostBuildCopyToSubDirectoryFormat, file.Path, subDirectory));
                     }
                     // Every .uir file is also copied flat into $(OutDir), whether or not it was
                     // copied into a subdirectory first.
-                    postBuildEvents.Add(string.Format(PostBuildEventsFormat3, file.Path));
+                    postBuildEvents.Add(string.Format(PostBuildCopyFormat, file.Path));
                 }
                 // If the .dll file is located under the project directory (e.g. installed with cutting-edge DLLs)
                 // copy the file to the (usually subfolderized) target build directory.
@@ -373,13 +373,13 @@ namespace NationalInstruments.Cvi.VS2008 {
                             StringUtil.EnsureTrailingBackslash(Path.GetDirectoryName(file.Path)).StartsWith(_cviProject.PrjDir)) {
                     string subDirectory = GetSubDirectory(Path.GetDirectoryName(file.Path));
                     if (subDirectory != null && subDirectory != string.Empty) {
-                        string postBuildMkdirCommand = string.Format(PostBuildEventsFormat1, subDirectory);
+                        string postBuildMkdirCommand = string.Format(PostBuildMkdirFormat, subDirectory);
                         if (!postBuildEvents.Contains(postBuildMkdirCommand)) {
                             postBuildEvents.Add(postBuildMkdirCommand);
                         }
-                        postBuildEvents.Add(string.Format(PostBuildEventsFormat2, file.Path, subDirectory));
+                        postBuildEvents.Add(string.Format(PostBuildCopyToSubDirectoryFormat, file.Path, subDirectory));
                     }
-                    postBuildEvents.Add(string.Format(PostBuildEventsFormat3, file.Path));
+                    postBuildEvents.Add(string.Format(PostBuildCopyFormat, file.Path));
                 }
             }
             foreach (string postBuildEvent in postBuildEvents) {

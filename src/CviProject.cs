@@ -110,8 +110,8 @@ namespace NationalInstruments.Cvi.VS2008
         private const string ExcludeString              = "    Exclude: {0}"+NewlineString;
         private const string FileTypeString             = "    File Type: {0}" + NewlineString + NewlineString;
 
-        private const string OldValue                   = @"/";
-        private const string NewValue                   = @"\";
+        private const string CviPathSeparator           = @"/";
+        private const string Win32PathSeparator         = @"\";
 
         /// <summary>
         /// The replacement pattern turns a PathMatcher match into "drive:path". For example,
@@ -1003,7 +1003,7 @@ namespace NationalInstruments.Cvi.VS2008
                 }
                 
                 // old projects sometimes define the path using the CVI path style, convert it to a WIN32 path style
-                filename = filename.Replace(OldValue, NewValue);
+                filename = filename.Replace(CviPathSeparator, Win32PathSeparator);
 
                 // make sure the file exists
                 if(!File.Exists(filename))
@@ -1028,7 +1028,7 @@ namespace NationalInstruments.Cvi.VS2008
                 }
 
                 // clean up the filename and convert it to a Win32 path type
-                relPath = relPath.Replace(OldValue, NewValue);
+                relPath = relPath.Replace(CviPathSeparator, Win32PathSeparator);
 
                 switch(pathRelTo)
                 {
@@ -1192,7 +1192,7 @@ namespace NationalInstruments.Cvi.VS2008
             }
 
             // Create a Win32 path string out of the cviPath string
-            win32Path = PathMatcher.Replace(cviPath, DriveString).Replace(OldValue, NewValue);
+            win32Path = PathMatcher.Replace(cviPath, DriveString).Replace(CviPathSeparator, Win32PathSeparator);
             // Anything without an extension is treated as a directory and gets a trailing
             // backslash, so "c:\foo\bar" becomes "c:\foo\bar\" but "c:\foo\a.h" stays as it is.
             if (!Path.HasExtension(win32Path)) win32Path = win32Path.EnsureTrailingBackslash();

@@ -282,13 +282,13 @@ namespace NationalInstruments.Cvi.VS2008
 			public String ext;
 			public String vxiPnpSubdir;
 
-			public FPImplementationType(CviProjectFile.ProjectFileType t, String e, String v)
+			public FPImplementationType(CviProjectFile.ProjectFileType fileType, String extension, String subdir)
 			{
-				type = t;
+				type = fileType;
 				compiled = (type == CviProjectFile.ProjectFileType.Library) ||
 					(type == CviProjectFile.ProjectFileType.Object);
-				ext = e;
-				vxiPnpSubdir = v;
+				ext = extension;
+				vxiPnpSubdir = subdir;
 			}
 		}
 

@@ -168,10 +168,10 @@ namespace NationalInstruments.Cvi.VS2008
                         // pair such as "" is not a match.
                         if (lastSlashQuoteLoc != -1 && lastSlashQuoteLoc > trimSlashQuote)
                         {
-                            int Length = lastSlashQuoteLoc-trimSlashQuote;
-                            if ((trimSlashQuote+Length) <= strLine.Length)
+                            int length = lastSlashQuoteLoc-trimSlashQuote;
+                            if ((trimSlashQuote+length) <= strLine.Length)
                             {
-                                include = (strLine.Substring(trimSlashQuote, Length));
+                                include = (strLine.Substring(trimSlashQuote, length));
                                 bMatched = true;
                             }
                         }

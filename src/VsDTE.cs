@@ -133,7 +133,7 @@ namespace NationalInstruments.Cvi.VS2008
 		    {
 			    try
                 {
-                    RefernceVCProjectEngineType();
+                    ReferenceVCProjectEngineType();
                     return true;
                 }
 			    catch
@@ -143,7 +143,7 @@ namespace NationalInstruments.Cvi.VS2008
             }
         }
 
-        private static void RefernceVCProjectEngineType()
+        private static void ReferenceVCProjectEngineType()
         {
             new object();
         }
@@ -172,11 +172,11 @@ namespace NationalInstruments.Cvi.VS2008
 
                 if (serviceProvider != null)
                 {
-                    Guid guidSehll = new Guid("4A791148-19E4-11d3-B86B-00C04F79F802");
+                    Guid guidShell = new Guid("4A791148-19E4-11d3-B86B-00C04F79F802");
                     Guid guidSIVsHelp = new Guid("4A791148-19E4-11d3-B86B-00C04F79F802");
                     object shell = null;
 
-                    serviceProvider.QueryService(ref guidSehll, ref guidSIVsHelp, out shell);
+                    serviceProvider.QueryService(ref guidShell, ref guidSIVsHelp, out shell);
                     if (shell != null)
                         _helpService = shell as IVsHelp;
                 }

@@ -97,10 +97,10 @@ namespace NationalInstruments.Cvi.VS2008
                 // Subclasses override it, and the data file on disk is untouched.
                 PreprocessDocument(data);
 
-                using (StreamWriter outputFileWriterwriter = new StreamWriter(outputFile, false))
+                using (StreamWriter outputFileWriter = new StreamWriter(outputFile, false))
                 {
-                    template.Transform(data, _params, outputFileWriterwriter, null);
-                    outputFileWriterwriter.Close();
+                    template.Transform(data, _params, outputFileWriter, null);
+                    outputFileWriter.Close();
                 }
             }
             catch( CviException e )
