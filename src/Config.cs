@@ -375,7 +375,7 @@ namespace NationalInstruments.Cvi.VS2008
                         {
                             // The subkey is the version key name exactly as it appears in the
                             // registry, such as "9.0", not the reformatted number.
-                            string cviSubKeyPath = (@"SOFTWARE\National Instruments\CVI\" + HighestInstalledVersionRegKeyStr);
+                            string cviSubKeyPath = (CviInstallKeyStr + BackslashStr + HighestInstalledVersionRegKeyStr);
                             string tempHighestVersionCVIDir = RegistryUtil.GetStringValue(Registry.LocalMachine, cviSubKeyPath, CviInstallValueStr);
                             
                             if (!Directory.Exists(tempHighestVersionCVIDir))
@@ -597,7 +597,7 @@ namespace NationalInstruments.Cvi.VS2008
                     string libDir = cviDir + ExtLibDirStr + PlatformDirStr((VCPlatform) config.Platform);
                     if (Directory.Exists(libDir))
                     {
-                        string[] libs = Directory.GetFiles(libDir, "*.lib");
+                        string[] libs = Directory.GetFiles(libDir, Wildcard + LibraryExt);
                         foreach (string libPath in libs)
                         {
                             string lib = Path.GetFileName(libPath);
@@ -617,7 +617,7 @@ namespace NationalInstruments.Cvi.VS2008
                     // only when the build is not x64.
                     if (Directory.Exists(dirString) && !is64Bit)
                     {    
-                        string[] dirFiles = Directory.GetFiles(dirString, "*.lib");
+                        string[] dirFiles = Directory.GetFiles(dirString, Wildcard + LibraryExt);
                         foreach (string filePath in dirFiles)
                         {
                             string fileString = Path.GetFileName(filePath);
@@ -725,9 +725,9 @@ namespace NationalInstruments.Cvi.VS2008
                         string libPath = pathStr;
                         
                         // Check for explicit library
-                        if (!StringUtil.CompareNoCase(Path.GetExtension(libPath), ".lib"))
+                        if (!StringUtil.CompareNoCase(Path.GetExtension(libPath), LibraryExt))
                         {
-                            libPath = Path.ChangeExtension(libPath, ".lib");
+                            libPath = Path.ChangeExtension(libPath, LibraryExt);
                         }
                         
                         if (File.Exists(libPath))
@@ -738,9 +738,9 @@ namespace NationalInstruments.Cvi.VS2008
                         
                         // Check for implicit library
                         libPath = pathStr;
-                        if (!StringUtil.CompareNoCase(Path.GetExtension(libPath), ".obj"))
+                        if (!StringUtil.CompareNoCase(Path.GetExtension(libPath), ObjectExt))
                         {
-                            libPath = Path.ChangeExtension(libPath, ".obj");
+                            libPath = Path.ChangeExtension(libPath, ObjectExt);
                         }
                         if (File.Exists(libPath))
                         {
@@ -752,9 +752,9 @@ namespace NationalInstruments.Cvi.VS2008
                         if (!is64Bit)
                         {
                             libPath = strPath;
-                            if (!StringUtil.CompareNoCase(Path.GetExtension(libPath), ".lib"))
+                            if (!StringUtil.CompareNoCase(Path.GetExtension(libPath), LibraryExt))
                             {
-                                libPath = Path.ChangeExtension(libPath, ".lib");
+                                libPath = Path.ChangeExtension(libPath, LibraryExt);
                             }
                             if (File.Exists(libPath))
                             {
@@ -763,9 +763,9 @@ namespace NationalInstruments.Cvi.VS2008
                             }
 
                             libPath = strPath;
-                            if (!StringUtil.CompareNoCase(Path.GetExtension(libPath), ".obj"))
+                            if (!StringUtil.CompareNoCase(Path.GetExtension(libPath), ObjectExt))
                             {
-                                libPath = Path.ChangeExtension(libPath, ".obj");
+                                libPath = Path.ChangeExtension(libPath, ObjectExt);
                             }
                             if (File.Exists(libPath))
                             {

@@ -9,7 +9,7 @@ namespace NationalInstruments.Cvi.VS2008
     private CviConversionWizardOptions _options;
 
     public CviConversionWizardStep(CviConversionWizardOptions options)
-      : base("FConvertCVIToCPP")
+      : base(Config.HelpKeywords.ConversionWizardHelpKeyword)
     {
       // This options instance is shared with the wizard, not copied. That is how the choices made
       // on the page reach the wizard.

@@ -285,10 +285,10 @@ namespace NationalInstruments.Cvi.VS2008
                 // appended directly to it. The include folder is added even when it does not
                 // exist, but toolslib is added only when it exists, together with its immediate
                 // subfolders.
-                string path = searchPath + "include\\";
+                string path = searchPath + Config.CVI.IncludePathStr;
                 pathList.Add(path);
 
-                var toolslibPath = searchPath + @"toolslib\";
+                var toolslibPath = searchPath + Config.CVI.ToolslibDirStr;
 
 	            if(!Directory.Exists(toolslibPath)) continue;
 
@@ -316,12 +316,12 @@ namespace NationalInstruments.Cvi.VS2008
             bool is64bit = ((VCPlatform)config.Platform).Name == "x64";
             foreach(string searchPath in searchPaths)
             {
-                string path = searchPath + "extlib\\" + Config.CVI.PlatformDirStr((VCPlatform)config.Platform);
+                string path = searchPath + Config.CVI.ExtLibDirStr + Config.CVI.PlatformDirStr((VCPlatform)config.Platform);
                 pathList.Add(path);
                 // 32-bit projects may need to fall back on the extlib path
                 if(!is64bit)
                 {
-                    path = searchPath + "extlib\\";
+                    path = searchPath + Config.CVI.ExtLibDirStr;
                     pathList.Add(path);
                 }
             }
@@ -726,7 +726,7 @@ namespace NationalInstruments.Cvi.VS2008
 
                     // Legacy library paths may now sit in an "msvc" subfolder. Use that path only
                     // when the original file is missing and the subfolder copy exists.
-                    testFilename = Path.GetDirectoryName(projectFile.Path).EnsureTrailingBackslash() + "msvc\\" + Path.GetFileName(projectFile.Path);
+                    testFilename = Path.GetDirectoryName(projectFile.Path).EnsureTrailingBackslash() + Config.CVI.MsvcDirStr + Path.GetFileName(projectFile.Path);
                     if (File.Exists(testFilename)) projectFile.Path = testFilename;
                 }
 
@@ -740,7 +740,7 @@ namespace NationalInstruments.Cvi.VS2008
                     // and anything else looks in msvc. The first probe is a sibling folder of the
                     // file's own folder, for example "lib\x\msvc\a.lib" leads to
                     // "lib\x\msvc64\a.lib".
-                    testFilename += projectFile.Is32BitBinary ? @"msvc64\" : @"msvc\";
+                    testFilename += projectFile.Is32BitBinary ? Config.CVI.Msvc64DirStr : Config.CVI.MsvcDirStr;
                     testFilename += Path.GetFileName(projectFile.Path);
 
                     if (File.Exists(testFilename))
@@ -758,7 +758,7 @@ namespace NationalInstruments.Cvi.VS2008
                         // folder, for example "lib\x\a.lib" leads to "lib\x\msvc64\a.lib".
                         testFilename = Path.GetDirectoryName(projectFile.Path);
                         testFilename = testFilename.EnsureTrailingBackslash();
-                        testFilename += projectFile.Is32BitBinary ? @"msvc64\" : @"msvc\";
+                        testFilename += projectFile.Is32BitBinary ? Config.CVI.Msvc64DirStr : Config.CVI.MsvcDirStr;
                         testFilename += Path.GetFileName(projectFile.Path);
 
                         if (File.Exists(testFilename))

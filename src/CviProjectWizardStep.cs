@@ -8,7 +8,7 @@ namespace NationalInstruments.Cvi.VS2008
 		/// <summary>
 		/// This key is passed to the base wizard step as its identity.
 		/// </summary>
-		public CviProjectWizardStep(CviProjectWizardOptions options): base("FCreateNewProjectCVI")
+		public CviProjectWizardStep(CviProjectWizardOptions options): base(Config.HelpKeywords.ProjectWizardHelpKeyword)
 		{
 			_options = options;
 		}

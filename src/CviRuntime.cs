@@ -43,48 +43,48 @@ namespace NationalInstruments.Cvi.VS2008
 
             private const string ImportedDll = "cvirte.dll";
 
-            [DllImport("cvirte.dll", CharSet= CharSet.None)]
+            [DllImport(ImportedDll, CharSet= CharSet.None)]
             extern public static int DiscardMenuBar(int menuBarHandle);
 
-            [DllImport("cvirte.dll", CharSet = CharSet.None)]
+            [DllImport(ImportedDll, CharSet = CharSet.None)]
             extern public static int GetMenuBarAttribute(int menuBarHandle, int menuOrMenuItemId, int menuBarAttribute, ref int attributeValue);
 
             /// <summary>
             /// The runtime writes the name into this buffer. Callers size it from the matching
             /// _LENGTH attribute plus one for the terminator.
             /// </summary>
-            [DllImport("cvirte.dll", CharSet = CharSet.None)]
+            [DllImport(ImportedDll, CharSet = CharSet.None)]
             extern public static int GetMenuBarAttribute(int menuBarHandle, int menuOrMenuItemId, int menuBarAttribute, StringBuilder attributeValue);
 
-            [DllImport("cvirte.dll", CharSet = CharSet.None)]
+            [DllImport(ImportedDll, CharSet = CharSet.None)]
             extern public static int LoadMenuBar(int destinationPanelHandle, string filename, int menuBarResourceId);
 
-            [DllImport("cvirte.dll", CharSet = CharSet.None)]
+            [DllImport(ImportedDll, CharSet = CharSet.None)]
             extern public static int GetCtrlAttribute(int panelHandle, int controlId, int controlAttribute, ref int attributeValue);
 
-            [DllImport("cvirte.dll", CharSet = CharSet.None)]
+            [DllImport(ImportedDll, CharSet = CharSet.None)]
             extern public static int GetCtrlAttribute(int panelHandle, int controlId, int controlAttribute, StringBuilder attributeValue);
 
-            [DllImport("cvirte.dll", CharSet = CharSet.None)]
+            [DllImport(ImportedDll, CharSet = CharSet.None)]
             extern public static int GetPanelHandleFromTabPage(int panelHandle, int controlId, int index, ref int tabPanelHandle);
 
-            [DllImport("cvirte.dll", CharSet = CharSet.None)]
+            [DllImport(ImportedDll, CharSet = CharSet.None)]
             extern public static int DiscardPanel(int panelHandle);
 
-            [DllImport("cvirte.dll", CharSet = CharSet.None)]
+            [DllImport(ImportedDll, CharSet = CharSet.None)]
             extern public static int GetPanelAttribute(int panelHandle, int panelAttribute, ref int attributeValue);
             
             /// <summary>
             /// CharSet.None marshals the string as ANSI, the same as CharSet.Ansi.
             /// </summary>
-            [DllImport("cvirte.dll", CharSet = CharSet.None)]
+            [DllImport(ImportedDll, CharSet = CharSet.None)]
             extern public static int GetPanelAttribute(int panelHandle, int panelAttribute, StringBuilder attributeValue);
             
-            [DllImport("cvirte.dll", CharSet = CharSet.None)]
+            [DllImport(ImportedDll, CharSet = CharSet.None)]
             extern public static int LoadPanel (int parentPanelHandle, string filename, int panelResourceId);
 
             // External Methods
-            [DllImport("cvirte.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None)]
+            [DllImport(ImportedDll, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None)]
             extern public static int SetSystemAttribute(int systemAttribute, int attributeValue);
         }
 

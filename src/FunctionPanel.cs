@@ -432,7 +432,7 @@ namespace NationalInstruments.Cvi.VS2008
 			// "lib_x64\Msc\my_panel.lib", then VxiPnpPath + "my_panel\Msc\my_panel.obj".
 			FPImplementationType[] implementationTypes = {
 				new FPImplementationType(CviProjectFile.ProjectFileType.CSource, ImplCExtension, fpName + BackslashSeparator),
-				new FPImplementationType(CviProjectFile.ProjectFileType.Library, ImplLibExtension, for64Bit ? @"lib_x64\" : @"Lib\"),
+				new FPImplementationType(CviProjectFile.ProjectFileType.Library, ImplLibExtension, for64Bit ? Config.VxiPnp.Lib64 : Config.VxiPnp.Lib),
 				new FPImplementationType(CviProjectFile.ProjectFileType.Object, ImplObjExtension, fpName + BackslashSeparator)
 			};
 
@@ -444,7 +444,7 @@ namespace NationalInstruments.Cvi.VS2008
 				{
 					// VXI-PnP compiled files always sit under Msc whatever the bitness. Local
 					// compiled files go under msvc64 or msvc.
-					dir += vxiPnp ? "Msc\\" : for64Bit ? "msvc64\\" : "msvc\\";
+					dir += vxiPnp ? Config.VxiPnp.Msc : for64Bit ? Config.CVI.Msvc64DirStr : Config.CVI.MsvcDirStr;
 				}
 
 				implPath = dir + fpName + it.ext;

@@ -117,7 +117,7 @@ namespace NationalInstruments.Cvi.VS2008
                 {
                     File.Delete(outputFile);
                 }
-                String debugInfo = e.Message + "\n" + "dataFile: " + dataFile + TemplateFileOutput + templateFile + OutputFileOutput + outputFile;
+                String debugInfo = e.Message + "\n" + DataFileOutput + dataFile + TemplateFileOutput + templateFile + OutputFileOutput + outputFile;
                 throw new CviException(Resources.UnableToGenerateFileFromTemplate, debugInfo, e);
             }
         }
