@@ -611,8 +611,7 @@ namespace NationalInstruments.Cvi.VS2008
                     }
 
                     // add non-machine type libs for builds that are not 64-bit
-                    string dirString;
-                    dirString = cviDir + ExtLibDirStr;
+                    string dirString = cviDir + ExtLibDirStr;
                     // Libs in the plain extlib folder are not platform-specific, so they are added
                     // only when the build is not x64.
                     if (Directory.Exists(dirString) && !is64Bit)

@@ -722,11 +722,9 @@ namespace NationalInstruments.Cvi.VS2008
                 // search for common support functions in platform specific directories
                 if (!File.Exists(projectFile.Path))
                 {
-                    string testFilename;
-
                     // Legacy library paths may now sit in an "msvc" subfolder. Use that path only
                     // when the original file is missing and the subfolder copy exists.
-                    testFilename = Path.GetDirectoryName(projectFile.Path).EnsureTrailingBackslash() + Config.CVI.MsvcDirStr + Path.GetFileName(projectFile.Path);
+                    string testFilename = Path.GetDirectoryName(projectFile.Path).EnsureTrailingBackslash() + Config.CVI.MsvcDirStr + Path.GetFileName(projectFile.Path);
                     if (File.Exists(testFilename)) projectFile.Path = testFilename;
                 }
 

@@ -287,7 +287,7 @@ namespace NationalInstruments.Cvi.VS2008
                         return false;
                     }
 
-                    opMagicNumber = BitConverter.ToUInt16(headerBuffer, 0);;
+                    opMagicNumber = BitConverter.ToUInt16(headerBuffer, 0);
                 }
 
                 // Close the stream

@@ -134,7 +134,7 @@ namespace NationalInstruments.Cvi.VS2008
             // Add the steps not stored in the .vsz file
             userOptionsSteps.Add(new CviProjectWizardStep(_wizardOptions));
 
-            using (WizardDialog dialog = new WizardDialog(Resources.CviProjectWizard_Title + " - " + ProjectName.ToString(), userOptionsSteps))
+            using (WizardDialog dialog = new WizardDialog(Resources.CviProjectWizard_Title + " - " + ProjectName, userOptionsSteps))
             {
                 result = dialog.ShowDialog();
 

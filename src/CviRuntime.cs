@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.IO;
-using NationalInstruments.Cvi.VS2008;
 
 namespace NationalInstruments.Cvi.VS2008
 {

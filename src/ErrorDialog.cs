@@ -4,7 +4,6 @@ using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.Diagnostics;
-using NationalInstruments.Cvi.VS2008;
 
 namespace NationalInstruments.Cvi.VS2008
 {

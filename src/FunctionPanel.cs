@@ -364,7 +364,7 @@ namespace NationalInstruments.Cvi.VS2008
 			}
 			// True only when both the header and at least one implementation were found. Files
 			// found before a miss stay in projectFiles.
-			return (headerFound ? implFound : false);
+			return (headerFound && implFound);
 		}
 
 		public static bool GetFunctionPanelFiles(String filename, List<CviProjectFile> projectFiles, out bool headerFound, out bool implFound)
@@ -706,10 +706,10 @@ namespace NationalInstruments.Cvi.VS2008
 		private static int BigToLittleInt32(byte[] buffer)
 		{
 			// Bytes are read most significant first, so { 0x00, 0x00, 0x00, 0x05 } yields 5.
-			// Casting each byte to int first keeps the shifts in 32 bits; a first byte of 0x80 or
+			// Each byte is promoted to int, so the shifts stay in 32 bits; a first byte of 0x80 or
 			// above gives a negative result. Fewer than 4 elements throws
 			// IndexOutOfRangeException.
-			return ((int)buffer[0] << 24) + ((int)buffer[1] << 16) + ((int)buffer[2] << 8) + (int)buffer[3];
+			return (buffer[0] << 24) + (buffer[1] << 16) + (buffer[2] << 8) + buffer[3];
 		}
 	}
 }

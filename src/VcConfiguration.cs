@@ -118,9 +118,7 @@ namespace NationalInstruments.Cvi.VS2008
     {
       get
       {
-        VCConfiguration config = _vcConfig;
-
-        return (config.useOfMfc == useOfMfc.useMfcDynamic || config.useOfMfc == useOfMfc.useMfcStatic);
+        return (_vcConfig.useOfMfc == useOfMfc.useMfcDynamic || _vcConfig.useOfMfc == useOfMfc.useMfcStatic);
       }
     }
 

@@ -3,7 +3,6 @@ using System.IO;
 using System.Collections;
 using EnvDTE;
 using EnvDTE80;
-using NationalInstruments.Cvi;
 
  
 namespace NationalInstruments.Cvi.VS2008

@@ -8,7 +8,6 @@
 using System;
 using System.Runtime.InteropServices;
 using EnvDTE;
-using NationalInstruments.Cvi.VS2008;
 
 namespace NationalInstruments.Cvi.VS2008
 {
